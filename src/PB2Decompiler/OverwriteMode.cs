@@ -1,11 +1,11 @@
 namespace PB2Decompiler
 {
     /// <summary>
-    /// Default asks about an existing output file, Replace overwrites it, and Skip leaves it alone.
+    /// Undefined (no -w switch) and Replace overwrite an existing output file, and Skip leaves it alone.
     /// </summary>
     enum OverwriteMode
     {
-        Default = 0,
+        Undefined = 0,
         Replace,
         Skip,
     }
