@@ -55,5 +55,37 @@ namespace PB2Decompiler.Tests
             Assert.StartsWith("PB2Decompiler Command Line Tool. © 2026. Version 1.0" + Environment.NewLine, output);
             Assert.Contains("usage: pb2dcmp -[h|d] <source> [-o:<destination>]", output);
         }
+
+        [Fact]
+        public void OverwriteNoLeavesAnExistingProtoAlone()
+        {
+            string proto = Path.Combine(dir, "sample.proto");
+            File.WriteAllText(proto, "old");
+
+            Run("sample_pb2.py", "-w:n");
+            Assert.Equal("old", File.ReadAllText(proto));
+            Run(".", "-w:n");
+            Assert.Equal("old", File.ReadAllText(proto));
+            Assert.True(File.Exists(Path.Combine(dir, "other.proto")));
+
+            Run("sample_pb2.py");
+            Assert.Contains("message Outer {", File.ReadAllText(proto));
+        }
+
+        [Fact]
+        public void MissingSourcePrintsAnError()
+        {
+            Assert.Contains("Could not find file", Run("missing_pb2.py"));
+        }
+
+        [Fact]
+        public void OutputSpelledOtherwiseAsTheSourceIsRefused()
+        {
+            string module = Path.Combine(dir, "sample_pb2.py");
+            string before = File.ReadAllText(module);
+
+            Assert.Contains("Source and Destination are same file.", Run("sample_pb2.py", "-o:./sample_pb2.py"));
+            Assert.Equal(before, File.ReadAllText(module));
+        }
     }
 }

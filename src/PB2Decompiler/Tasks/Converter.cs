@@ -14,9 +14,8 @@ namespace PB2Decompiler.Tasks
         {
             try
             {
-                // This only compares the strings literally, so a different spelling of the same
-                // path is not caught.
-                if (output == path)
+                // The full paths are compared, so a different spelling of the same path is caught.
+                if (!String.IsNullOrEmpty(output) && Path.GetFullPath(output) == Path.GetFullPath(path))
                 {
                     throw new Exception("Source and Destination are same file.");
                 }
@@ -42,13 +41,14 @@ namespace PB2Decompiler.Tasks
                         output = Path.Combine(output, protofile.Name);
                     }
 
-                    // When overwrite is false, WriteAllText still replaces an existing file, so
-                    // the flag only controls the Delete call beforehand.
+                    // An existing file is deleted when overwrite is true, and otherwise left as it
+                    // is.
                     if (File.Exists(Path.Combine(output)) && overwrite)
                     {
                         File.Delete(Path.Combine(output));
                     }
-                    File.WriteAllText(output, Proto2CodeGenerator.ConvertToCode(protofile));
+                    if (!File.Exists(output))
+                        File.WriteAllText(output, Proto2CodeGenerator.ConvertToCode(protofile));
                 }
             }
             catch (Exception e)
@@ -111,7 +111,8 @@ namespace PB2Decompiler.Tasks
                         {
                             File.Delete(Path.Combine(output, protofile.Name));
                         }
-                        File.WriteAllText(Path.Combine(output, protofile.Name), Proto2CodeGenerator.ConvertToCode(protofile));
+                        if (!File.Exists(Path.Combine(output, protofile.Name)))
+                            File.WriteAllText(Path.Combine(output, protofile.Name), Proto2CodeGenerator.ConvertToCode(protofile));
                     }
                 }
                 catch (Exception e)

@@ -12,9 +12,9 @@ namespace PB2Decompiler.Tasks
             // When no -w is given, existing files are replaced.
             bool owr = p.overwrite == OverwriteMode.Undefined || p.overwrite == OverwriteMode.Replace;
 
-            // Both paths need the source to exist. For a missing path, FileInfo reports Attributes
-            // as -1, which has the directory bit set, so the folder branch runs.
-            if ((new FileInfo(p.source).Attributes & FileAttributes.Directory) == 0)
+            // Anything but an existing folder, a missing path too, goes to ConvertFileTo, which
+            // prints its own errors.
+            if (!Directory.Exists(p.source))
             {
                 Converter.ConvertFileTo(p.source, p.output_path, owr);
             }
