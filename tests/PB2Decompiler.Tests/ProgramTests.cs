@@ -87,5 +87,17 @@ namespace PB2Decompiler.Tests
             Assert.Contains("Source and Destination are same file.", Run("sample_pb2.py", "-o:./sample_pb2.py"));
             Assert.Equal(before, File.ReadAllText(module));
         }
+
+        [Theory]
+        [InlineData("sample_oneline_pb2.py")]
+        [InlineData("sample_quotes_pb2.py")]
+        public void OtherModuleLayoutsGiveTheSameProto(string module)
+        {
+            Run("sample_pb2.py", "-o:plain.proto");
+            Run(module, "-o:other.proto");
+
+            Assert.Contains("message Outer {", File.ReadAllText(Path.Combine(dir, "plain.proto")));
+            Assert.Equal(File.ReadAllText(Path.Combine(dir, "plain.proto")), File.ReadAllText(Path.Combine(dir, "other.proto")));
+        }
     }
 }

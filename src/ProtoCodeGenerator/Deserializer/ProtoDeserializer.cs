@@ -28,10 +28,10 @@ namespace ProtoCodeGenerator.Deserializer
             if (line != null)
             {
 
-                // The value after '=' has its quotes trimmed, then trailing spaces, closing
-                // parentheses and quotes are cut, so "serialized_pb='...')" leaves just the
-                // escaped body.
-                return Deserialize(ReadAttribValue(line).TrimEnd(' ', ')', '\''));
+                // The serialized_pb='...' argument is read from where it starts, so it may stand
+                // on a line of its own or in a call written on one line; its quotes are trimmed,
+                // leaving just the escaped body.
+                return Deserialize(ReadAttribValue(GetNextAttrib(line, line.IndexOf("serialized_pb")).text));
             }
             else
                 throw new NotSupportedException("Format not supported!");
@@ -101,6 +101,10 @@ namespace ProtoCodeGenerator.Deserializer
                                 break;
                             case '\'':
                                 stream.WriteByte(Convert.ToByte('\''));
+                                position++;
+                                break;
+                            case '"':
+                                stream.WriteByte(Convert.ToByte('"'));
                                 position++;
                                 break;
                             // An unknown escape writes only the backslash; the next character is
@@ -872,6 +876,11 @@ namespace ProtoCodeGenerator.Deserializer
                 else if ((s[pos] == '\\') && (s[pos + 1] == '\''))
                 {
                     b = 0x27;
+                    pos += 2;
+                }
+                else if ((s[pos] == '\\') && (s[pos + 1] == '"'))
+                {
+                    b = 0x22;
                     pos += 2;
                 }
                 else if ((s[pos] == '\\') && (s[pos + 1] == '\\'))
