@@ -99,5 +99,74 @@ namespace PB2Decompiler.Tests
             Assert.Contains("message Outer {", File.ReadAllText(Path.Combine(dir, "plain.proto")));
             Assert.Equal(File.ReadAllText(Path.Combine(dir, "plain.proto")), File.ReadAllText(Path.Combine(dir, "other.proto")));
         }
+
+        const string SampleProto = """
+            // THIS FILE WAS RESTORED USING PYTHON SOURCE CODE AND MAY CONTAIN ERRORS.
+            // source: 
+            
+            // sample.proto
+            
+            syntax = "proto2";
+            
+            package sample.pkg;
+            
+            import "google/protobuf/descriptor.proto";
+            
+            extend .google.protobuf.FieldOptions {
+                optional bool persist_for_new_game = 50000;
+                optional bool persist_for_cloned_sim = 50001;
+            }
+            
+            option java_package = "com.example.sample";
+            option java_outer_classname = "SampleProtos";
+            
+            enum Color {
+                RED = 0;
+                GREEN = 1;
+            }
+            
+            message Outer {
+                enum Kind {
+                    SMALL = 1;
+                    LARGE = 2;
+                }
+                message Inner {
+                    optional string text = 1;
+                }
+            
+                required string name = 1;
+                optional .sample.pkg.Outer.Kind kind = 2 [default = LARGE];
+                repeated .sample.pkg.Outer.Inner items = 3;
+                repeated int32 values = 4 [packed = true];
+                // default = 0x000000ff
+                optional uint32 small = 5 [default = 255];
+                // default = 0x00000000000003e8
+                optional uint64 big = 6 [default = 1000];
+                optional bool saved = 7 [(persist_for_new_game) = true];
+                optional .sample.pkg.Color color = 8;
+            
+                extend .sample.pkg.Outer {
+                    optional int32 level = 100;
+                }
+            
+                extensions 100 to 199;
+            }
+            
+            message Open {
+            
+                extensions 1000 to max;
+            }
+
+            """;
+
+        [Theory]
+        [InlineData("sample_pb2.py")]
+        [InlineData("-d", "sample_pb2.py")]
+        [InlineData("-decompile", "sample_pb2.py")]
+        public void DecompileWritesTheProtoBesideTheModule(params string[] args)
+        {
+            Assert.Contains("sample_pb2.py  -  decompiled", Run(args));
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "sample.proto")));
+        }
     }
 }

@@ -219,12 +219,12 @@ namespace ProtoCodeGenerator.CodeGenerator {
             if(message.IsExtendable) {
                 sb.AppendLine();
 
-                // 536870912 is 2^29, one past the largest field number, so an end at or beyond it
-                // is written as "max".
+                // End is one past the range's last number. 536870912 is 2^29, one past the largest
+                // field number, so an end at or beyond it is written as "max".
                 if(message.ExtensionsRange.End >= 536870912) {
                     sb.AppendLine(String.Format("{0}extensions {1} to max;", pad2, message.ExtensionsRange.Start));
                 } else {
-                    sb.AppendLine(String.Format("{0}extensions {1} to {2};", pad2, message.ExtensionsRange.Start, message.ExtensionsRange.End));
+                    sb.AppendLine(String.Format("{0}extensions {1} to {2};", pad2, message.ExtensionsRange.Start, message.ExtensionsRange.End - 1));
                 }
             }
 
