@@ -20,9 +20,7 @@ namespace ProtoCodeGenerator.ProtoData
                     if (Parent != null)
                         return Parent.FullName + "." + Name;
 
-                    // This concatenates the package object itself rather than its FullName as
-                    // ProtoEnum does, so the prefix is whatever that object's ToString returns.
-                    return File.Package + "." + Name;
+                    return File.Package.Name + "." + Name;
                 }
 
                 if (Parent != null)

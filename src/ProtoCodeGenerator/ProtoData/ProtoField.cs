@@ -14,8 +14,7 @@ namespace ProtoCodeGenerator.ProtoData
         AProtoBase IProtoField.Parent { get { return this.Parent; } set { this.Parent = (ProtoMessage)value; } }
 
         /// <summary>
-        /// For a top-level field with a package, Package.ToString() returns something like
-        /// "ProtoPackage: p" rather than the package name alone.
+        /// A top-level field with a package is qualified by the package name, for example "p.f".
         /// </summary>
         public override string FullName
         {
@@ -26,7 +25,7 @@ namespace ProtoCodeGenerator.ProtoData
                     if (this.Parent != null)
                         return this.Parent.FullName + "." + this.Name;
                     else
-                        return (this.File.Package != null ? this.File.Package.ToString() : null) + "." + this.Name;
+                        return (this.File.Package != null ? this.File.Package.Name : null) + "." + this.Name;
                 }
                 else if (this.Parent != null)
                     return this.Parent.FullName + "." + this.Name;

@@ -88,9 +88,7 @@ namespace ProtoCodeGenerator.ProtoData
                     case 1:
                         return "ctype";
                     case 2:
-                        // Number 2 maps to the text "package" here, even though FieldNumbers calls
-                        // it PACKED.
-                        return "package";
+                        return "packed";
                     case 3:
                         return "deprecated";
                     case 9:

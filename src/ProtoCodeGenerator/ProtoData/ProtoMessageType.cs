@@ -159,9 +159,10 @@ namespace ProtoCodeGenerator.ProtoData
 
             if (messageTypes.Count > 0)
             {
-                // Resolution starts from the file's top-level messages and then descends through
-                // nested messages by name. It stops once an enum level is reached.
-                IProtoMessage message = File.Messages.FirstOrDefault(x => x.Name == messageTypes[0].Name);
+                // Resolution starts from the file's top-level messages or enums and then descends
+                // through nested messages by name, taking an enum level from the Enums of the
+                // enclosing message. It stops once an enum level is reached.
+                IProtoMessage message = messageTypes[0].IsEnum ? (IProtoMessage)File.Enums.FirstOrDefault(x => x.Name == messageTypes[0].Name) : File.Messages.FirstOrDefault(x => x.Name == messageTypes[0].Name);
                 if (!messageTypes[0].IsEnum)
                 {
                     for (int i = 1; i < messageTypes.Count; i++)
@@ -169,7 +170,7 @@ namespace ProtoCodeGenerator.ProtoData
                         // This assumes each level above the current one is a ProtoMessage and that
                         // every lookup succeeds; a missing name gives null here, and the next step
                         // then throws.
-                        message = (message as ProtoMessage).Messages.FirstOrDefault(x => x.Name == messageTypes[i].Name);
+                        message = messageTypes[i].IsEnum ? (IProtoMessage)(message as ProtoMessage).Enums.FirstOrDefault(x => x.Name == messageTypes[i].Name) : (message as ProtoMessage).Messages.FirstOrDefault(x => x.Name == messageTypes[i].Name);
                         if (messageTypes[i].IsEnum != false)
                         {
                             break;
