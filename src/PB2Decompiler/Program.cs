@@ -224,7 +224,7 @@ namespace PB2Decompiler
 
         static void ErrorInvalidParameter(string name)
         {
-            Console.WriteLine("Invalid parameter. -{0}", name);
+            Console.WriteLine("Invalid parameter. {0}", name);
         }
 
         static string GetVersion()

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ProtoCodeGenerator.CodeGenerator;
 using ProtoCodeGenerator.Deserializer;
 using ProtoCodeGenerator.ProtoData;
 using Xunit;
@@ -32,6 +34,50 @@ namespace PB2Decompiler.Tests
                 Assert.Same(type, ProtoMessageType.FromMessage(type).GetMessage());
             }
             Assert.Equal("packed", outer.Fields.Single(k => k.Name == "values").Options.Options[0].Name);
+        }
+
+        [Fact]
+        public void EnumerateAllWalksEnumsBeforeMessages()
+        {
+            Assert.Equal(new[] { "Color", "Outer", "Kind", "Inner", "Open" }, Load("sample_pb2.py").EnumerateAll().Select(k => k.Name));
+        }
+
+        [Fact]
+        public void DeserializeTextDecodesPythonEscapes()
+        {
+            // \x96\x01 is one varint (150) over two escapes; µ is a plain character, 0xb5.
+            Assert.Equal(new byte[] { 10, 13, 9, 0x5c, 0x27, 0x22, 0x41, 0x96, 0x01, 0xb5, 0x7a }, ProtoDeserializer.Deserialize(@"\n\r\t\\\'\""\x41\x96\x01µz"));
+        }
+
+        [Fact]
+        public void UnknownTagKeepsWhatCameBeforeIt()
+        {
+            // Tag 0x50 (field 10) is not handled, so the message after it is not read.
+            ProtoFile file = ProtoDeserializer.Deserialize(ProtoDeserializer.Deserialize(@"\n\x07a.proto\x12\x01p""\x06\n\x04Keep\x50\x01""\x06\n\x04Lost"));
+
+            Assert.Equal("a.proto", file.Name);
+            Assert.Equal("p", file.Package.Name);
+            Assert.Equal("Keep", Assert.Single(file.Messages).Name);
+        }
+
+        [Fact]
+        public void RepeatedEnumValuesAllowAliases()
+        {
+            var values = new List<ProtoEnumField> { new ProtoEnumField { Name = "A", Value = 0 }, new ProtoEnumField { Name = "B", Value = 1 }, new ProtoEnumField { Name = "C", Value = 1 } };
+            var file = new ProtoFile { Name = "e.proto", Enums = new List<ProtoEnum> { new ProtoEnum { Name = "E", Fields = values } } };
+
+            Assert.EndsWith("\nenum E {\n    option allow_alias = true;\n\n    A = 0;\n    B = 1;\n    C = 1;\n}\n", Proto2CodeGenerator.ConvertToCode(file));
+        }
+
+        [Fact]
+        public void ExtensionsOfOneTypeShareAnExtendBlock()
+        {
+            var file = new ProtoFile { Name = "x.proto", Extensions = new List<ProtoField>() };
+            file.Extensions.Add(new ProtoField { Name = "a", Number = 1, Label = LabelKinds.Required, ValueType = ValueTypes.Int32, ExtendedType = "A" });
+            file.Extensions.Add(new ProtoField { Name = "b", Number = 2, Label = LabelKinds.Repeated, ValueType = ValueTypes.Int32, ExtendedType = "A" });
+            file.Extensions.Add(new ProtoField { Name = "c", Number = 3, Label = LabelKinds.Optional, ValueType = ValueTypes.Bool, ExtendedType = "B" });
+
+            Assert.EndsWith("\nextend A {\n    optional int32 a = 1;\n    repeated int32 b = 2;\n}\nextend B {\n    optional bool c = 3;\n}\n", Proto2CodeGenerator.ConvertToCode(file));
         }
     }
 }

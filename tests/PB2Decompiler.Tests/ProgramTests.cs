@@ -93,11 +93,8 @@ namespace PB2Decompiler.Tests
         [InlineData("sample_quotes_pb2.py")]
         public void OtherModuleLayoutsGiveTheSameProto(string module)
         {
-            Run("sample_pb2.py", "-o:plain.proto");
-            Run(module, "-o:other.proto");
-
-            Assert.Contains("message Outer {", File.ReadAllText(Path.Combine(dir, "plain.proto")));
-            Assert.Equal(File.ReadAllText(Path.Combine(dir, "plain.proto")), File.ReadAllText(Path.Combine(dir, "other.proto")));
+            Run(module);
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "sample.proto")));
         }
 
         const string SampleProto = """
@@ -167,6 +164,44 @@ namespace PB2Decompiler.Tests
         {
             Assert.Contains("sample_pb2.py  -  decompiled", Run(args));
             Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "sample.proto")));
+        }
+
+        [Fact]
+        public void OutputGoesIntoAFolderOrToAFile()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "out"));
+
+            Run("sample_pb2.py", "-o:out");
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "out", "sample.proto")));
+            Run("sample_pb2.py", "-o:out/named.proto");
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "out", "named.proto")));
+        }
+
+        [Fact]
+        public void DecompileFolderWritesEveryModule()
+        {
+            File.WriteAllText(Path.Combine(dir, "broken_pb2.py"), "DESCRIPTOR = None\n");
+
+            string output = Run(".");
+            Assert.Contains("[done] sample_pb2.py", output);
+            Assert.Contains("[done] other_pb2.py", output);
+            Assert.Contains("[error] broken_pb2.py", output);
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "sample.proto")));
+            Assert.Contains("import \"sample.proto\";", File.ReadAllText(Path.Combine(dir, "other.proto")));
+
+            Run(".", "-o:new/protos");
+            Assert.Equal(SampleProto, File.ReadAllText(Path.Combine(dir, "new", "protos", "sample.proto")));
+            Assert.Contains("message Holder {", File.ReadAllText(Path.Combine(dir, "new", "protos", "other.proto")));
+        }
+
+        [Theory]
+        [InlineData("Error: no source defined", "-d")]
+        [InlineData("Invalid parameter. -o", "-o", "sample_pb2.py")]
+        [InlineData("Invalid parameter. -w", "-w:x", "sample_pb2.py")]
+        public void SwitchErrorsArePrinted(string message, params string[] args)
+        {
+            Assert.Contains(message, Run(args));
+            Assert.False(File.Exists(Path.Combine(dir, "sample.proto")));
         }
     }
 }
