@@ -45,8 +45,10 @@ namespace PB2Decompiler.Tests
         [Fact]
         public void DeserializeTextDecodesPythonEscapes()
         {
-            // \x96\x01 is one varint (150) over two escapes; µ is a plain character, 0xb5.
+            // Each \x escape is one byte; µ is a plain character, 0xb5.
             Assert.Equal(new byte[] { 10, 13, 9, 0x5c, 0x27, 0x22, 0x41, 0x96, 0x01, 0xb5, 0x7a }, ProtoDeserializer.Deserialize(@"\n\r\t\\\'\""\x41\x96\x01µz"));
+            // "€€" in UTF-8, as a module writes it: five bytes with the high bit set in a row.
+            Assert.Equal(new byte[] { 0xe2, 0x82, 0xac, 0xe2, 0x82, 0xac }, ProtoDeserializer.Deserialize(@"â\x82¬â\x82¬"));
         }
 
         [Fact]
@@ -58,6 +60,16 @@ namespace PB2Decompiler.Tests
             Assert.Equal("a.proto", file.Name);
             Assert.Equal("p", file.Package.Name);
             Assert.Equal("Keep", Assert.Single(file.Messages).Name);
+        }
+
+        [Fact]
+        public void MessageOptionsAndOneofsDoNotStopTheRead()
+        {
+            // protoc's descriptor of First, with a oneof and option deprecated = true, then Second.
+            ProtoFile file = ProtoDeserializer.Deserialize(ProtoDeserializer.Deserialize(@"\n\x07a.proto""""\n\x05First\x12\x0b\n\x01a\x18\x01 \x01(\x05H\x00:\x02\x18\x01B\x08\n\x06choice""\x08\n\x06Second"));
+
+            Assert.Equal(new[] { "First", "Second" }, file.Messages.Select(k => k.Name));
+            Assert.Equal("a", Assert.Single(file.Messages[0].Fields).Name);
         }
 
         [Fact]

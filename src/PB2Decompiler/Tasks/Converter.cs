@@ -98,21 +98,30 @@ namespace PB2Decompiler.Tasks
                     Dictionary<string, ProtoFile> resolved_files = new Dictionary<string, ProtoFile>();
                     foreach (var protofile_pair in proto_files)
                     {
-                        ProtoFile protofile;
-                        // A file that was already resolved as an import of an earlier file is not
-                        // resolved again.
-                        if (!resolved_files.TryGetValue(protofile_pair.Key, out protofile))
+                        // Each module has its own try, so one that fails does not stop the
+                        // modules after it from being written.
+                        try
                         {
-                            ResolveReferences(path, protofile_pair.Value, resolved_files);
-                            protofile = protofile_pair.Value;
-                        }
+                            ProtoFile protofile;
+                            // A file that was already resolved as an import of an earlier file is
+                            // not resolved again.
+                            if (!resolved_files.TryGetValue(protofile_pair.Key, out protofile))
+                            {
+                                ResolveReferences(path, protofile_pair.Value, resolved_files);
+                                protofile = protofile_pair.Value;
+                            }
 
-                        if (File.Exists(Path.Combine(output, protofile.Name)) && overwrite)
-                        {
-                            File.Delete(Path.Combine(output, protofile.Name));
+                            if (File.Exists(Path.Combine(output, protofile.Name)) && overwrite)
+                            {
+                                File.Delete(Path.Combine(output, protofile.Name));
+                            }
+                            if (!File.Exists(Path.Combine(output, protofile.Name)))
+                                File.WriteAllText(Path.Combine(output, protofile.Name), Proto2CodeGenerator.ConvertToCode(protofile));
                         }
-                        if (!File.Exists(Path.Combine(output, protofile.Name)))
-                            File.WriteAllText(Path.Combine(output, protofile.Name), Proto2CodeGenerator.ConvertToCode(protofile));
+                        catch (Exception e)
+                        {
+                            Console.WriteLine(e.Message);
+                        }
                     }
                 }
                 catch (Exception e)

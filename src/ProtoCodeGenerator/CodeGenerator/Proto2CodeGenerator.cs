@@ -259,7 +259,9 @@ namespace ProtoCodeGenerator.CodeGenerator {
                             } catch { }
 
 						} else {
-							optins += "default = \"" + fd.DefaultValue + "\", ";
+							// A string default is raw text, so its backslashes, quotes and line
+							// breaks are escaped; a bytes default arrives escaped already.
+							optins += "default = \"" + (fd.ValueType == ValueTypes.String ? ((string)fd.DefaultValue).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") : fd.DefaultValue) + "\", ";
 						}
 						
 					} else {

@@ -81,20 +81,11 @@ namespace ProtoCodeGenerator.Deserializer
                                 stream.WriteByte(Convert.ToByte('\t'));
                                 position++;
                                 break;
-                            // A "\x" escape is decoded as a whole varint that may span several
-                            // escapes, then re-encoded. This keeps the bytes of a multi-byte
-                            // varint together, but the varint must end within five escapes.
+                            // A "\x" escape stands for one byte, given by its two hex digits.
                             case 'x':
-                                {
-                                    int char_count;
-                                    // ReadVarInt32 starts at the backslash, so char_count includes
-                                    // this escape. The loop's own increment adds the last
-                                    // character, which is why one is subtracted.
-                                    int value = ReadVarInt32(text, position, out char_count);
-                                    WriteVarInt64(stream, value);
-                                    position += char_count - 1;
-                                    break;
-                                }
+                                stream.WriteByte(Byte.Parse(text.Substring(position + 2, 2), NumberStyles.AllowHexSpecifier));
+                                position += 3;
+                                break;
                             case '\\':
                                 stream.WriteByte(Convert.ToByte('\\'));
                                 position++;
@@ -255,6 +246,16 @@ namespace ProtoCodeGenerator.Deserializer
                                         result.Options = new ProtoFileOptions() { Parent = result };
                                         status = ParseFileOption(arr, result.Options);
                                     }
+                                    break;
+                                }
+                            // Field 6, a service, and field 12, the syntax, which the model does
+                            // not hold; they are skipped so that the fields after them are read.
+                            case 0x32:
+                            case 0x62:
+                                {
+                                    Int32 len = ReadVarInt32(stream);
+                                    if (stream.Read(new Byte[len], 0, len) != len)
+                                        throw new InvalidDataException();
                                     break;
                                 }
                             default:
@@ -481,6 +482,19 @@ namespace ProtoCodeGenerator.Deserializer
                                     ParseField(arr, message.Extensions[message.Extensions.Count - 1]);
                                     break;
                                 }
+                            // Fields 7 to 10: the message options, oneof declarations, reserved
+                            // ranges and reserved names, which the model does not hold. They are
+                            // skipped, so the message still reads as whole.
+                            case 0x3a:
+                            case 0x42:
+                            case 0x4a:
+                            case 0x52:
+                                {
+                                    Int32 len = ReadVarInt32(stream);
+                                    if (stream.Read(new Byte[len], 0, len) != len)
+                                        throw new InvalidDataException();
+                                    break;
+                                }
                             default:
                                 throw new Exception("Warning: 0x" + attr.ToString("x2") + " is not handled!");
                         }
@@ -543,6 +557,17 @@ namespace ProtoCodeGenerator.Deserializer
                                     ParseEnumField(arr, message.Fields[message.Fields.Count - 1]);
 
 
+                                    break;
+                                }
+                            // Fields 3 to 5: the enum options, reserved ranges and reserved names,
+                            // which the model does not hold; they are skipped.
+                            case 0x1a:
+                            case 0x22:
+                            case 0x2a:
+                                {
+                                    Int32 len = ReadVarInt32(stream);
+                                    if (stream.Read(new Byte[len], 0, len) != len)
+                                        throw new InvalidDataException();
                                     break;
                                 }
                             default:
@@ -995,7 +1020,8 @@ namespace ProtoCodeGenerator.Deserializer
 
         /// <summary>
         /// Returns -1 when the stream ends before a byte is read. A value of -1 cannot be told
-        /// apart from that, and callers treat -1 as the end.
+        /// apart from that, and callers treat -1 as the end. A negative value takes ten bytes;
+        /// all of them are read, and the bits past the fifth byte are dropped.
         /// </summary>
         static int ReadVarInt32(Stream s)
         {
@@ -1006,12 +1032,13 @@ namespace ProtoCodeGenerator.Deserializer
 
             int msg = 0;
 
-            for (int i = 0; i < 5 * 7; i += 7)
+            for (int i = 0; i < 10 * 7; i += 7)
             {
                 b = s.ReadByte();
                 if (b == -1)
                     return -1;
-                msg |= (b & Mask7Bits) << i;
+                if (i < 5 * 7)
+                    msg |= (b & Mask7Bits) << i;
 
                 if ((b & HighFirst) == 0)
                 {

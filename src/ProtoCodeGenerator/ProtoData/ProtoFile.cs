@@ -86,7 +86,7 @@ namespace ProtoCodeGenerator.ProtoData
                     case FieldNumbers.PY_GENERIC_SERVICES:
                         return "py_generic_services";
                     case FieldNumbers.JAVA_GENERATE_EQUALS_AND_HASH:
-                        return "java_generic_equals_and_hash";
+                        return "java_generate_equals_and_hash";
                     case FieldNumbers.UNINTERPRETED_OPTION:
                         return "uninterpreted_option";
                     default:
