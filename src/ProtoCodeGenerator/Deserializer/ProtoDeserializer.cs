@@ -903,11 +903,6 @@ namespace ProtoCodeGenerator.Deserializer
                     b = 0x27;
                     pos += 2;
                 }
-                else if ((s[pos] == '\\') && (s[pos + 1] == '"'))
-                {
-                    b = 0x22;
-                    pos += 2;
-                }
                 else if ((s[pos] == '\\') && (s[pos + 1] == '\\'))
                 {
                     b = 0x5c;
