@@ -149,8 +149,8 @@ namespace PB2Decompiler.Tasks
                 {
                     if (imp.Imported == null)
                     {
-                        ProtoFile _referenced_file;
-                        if (!references.TryGetValue(imp.Name, out _referenced_file))
+                        ProtoFile referenced_file;
+                        if (!references.TryGetValue(imp.Name, out referenced_file))
                         {
                             // For each import, "x.proto" is looked for first as "x.py" and then as
                             // "x_pb2.py". Imports with neither file are left unresolved.
@@ -163,13 +163,13 @@ namespace PB2Decompiler.Tasks
                                     continue;
                                 }
                             }
-                            _referenced_file = ProtoDeserializer.Deserialize(ProtoDeserializer.DeserializeFrom(file_path));
+                            referenced_file = ProtoDeserializer.Deserialize(ProtoDeserializer.DeserializeFrom(file_path));
                         }
                         // A parsed module is linked only if its own name matches the import name.
-                        if (_referenced_file != null && _referenced_file.Name == imp.Name)
+                        if (referenced_file != null && referenced_file.Name == imp.Name)
                         {
-                            imp.Imported = _referenced_file;
-                            ResolveReferences(path, _referenced_file, references);
+                            imp.Imported = referenced_file;
+                            ResolveReferences(path, referenced_file, references);
                         }
                     }
                 }

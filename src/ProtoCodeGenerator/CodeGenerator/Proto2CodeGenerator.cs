@@ -114,7 +114,7 @@ namespace ProtoCodeGenerator.CodeGenerator {
             sb.Append(pad).AppendLine("enum " + @enum.Name + " {");
 
             if(@enum.Fields != null && @enum.Fields.Count > 0) {
-                var addAlias = sb.Length;
+                var aliasOffset = sb.Length;
                 var values = new List<Object>(@enum.Fields.Count);
                 var hasAlias = false;
 
@@ -137,7 +137,7 @@ namespace ProtoCodeGenerator.CodeGenerator {
                     // The alias option is inserted at the offset recorded before the first enum
                     // value, so it lands directly under the enum header even though duplicates are
                     // only known after every value is written.
-                    sb.Insert(addAlias, new String(' ', (level + 1) * 4) + "option allow_alias = true;" + Environment.NewLine + Environment.NewLine);
+                    sb.Insert(aliasOffset, new String(' ', (level + 1) * 4) + "option allow_alias = true;" + Environment.NewLine + Environment.NewLine);
                 }
             }
 
@@ -232,7 +232,7 @@ namespace ProtoCodeGenerator.CodeGenerator {
         }
 
         protected override void UnparseField(StringBuilder sb, IProtoField field, int level = 0) {
-            var optins = "";
+            var options = "";
 
             var fd = field as ProtoField;
 
@@ -242,7 +242,7 @@ namespace ProtoCodeGenerator.CodeGenerator {
 						// Non-string types whose default arrives as text are written unquoted;
 						// only string-typed fields get quotes.
 						if(fd.CppType != CppTypes.String) {
-                            optins += "default = " + fd.DefaultValue + ", ";
+                            options += "default = " + fd.DefaultValue + ", ";
 
                             // The hex comment is best effort: text that does not parse as an
                             // unsigned number is silently skipped and only the plain default is
@@ -261,11 +261,11 @@ namespace ProtoCodeGenerator.CodeGenerator {
 						} else {
 							// A string default is raw text, so its backslashes, quotes and line
 							// breaks are escaped; a bytes default arrives escaped already.
-							optins += "default = \"" + (fd.ValueType == ValueTypes.String ? ((string)fd.DefaultValue).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") : fd.DefaultValue) + "\", ";
+							options += "default = \"" + (fd.ValueType == ValueTypes.String ? ((string)fd.DefaultValue).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") : fd.DefaultValue) + "\", ";
 						}
 						
 					} else {
-						optins += "default = " + fd.DefaultValue + ", ";
+						options += "default = " + fd.DefaultValue + ", ";
 
                         // The cast throws for any boxed value that is not an int, such as a long
                         // or double, and the catch then drops only the hex comment.
@@ -274,21 +274,21 @@ namespace ProtoCodeGenerator.CodeGenerator {
                         } catch { }				
 					}
 				} else {
-					optins += "default = null, ";
+					options += "default = null, ";
 				}
             }
             
             if(fd.HasOptions) {
                 if(fd.Options.CType.HasValue) {
-                    optins += "ctype = " + fd.Options.CType.Value + ", ";
+                    options += "ctype = " + fd.Options.CType.Value + ", ";
                 }
 
                 if(fd.Options.IsPacked.HasValue) {
-                    optins += "packed = " + fd.Options.IsPacked.Value.ToString().ToLower() + ", ";
+                    options += "packed = " + fd.Options.IsPacked.Value.ToString().ToLower() + ", ";
                 }
 
                 if(fd.Options.IsDeprecated.HasValue) {
-                    optins += "deprecated = " + fd.Options.IsDeprecated.Value.ToString().ToLower() + ", ";
+                    options += "deprecated = " + fd.Options.IsDeprecated.Value.ToString().ToLower() + ", ";
                 }
 
                 if(fd.Options.HasOptions) {
@@ -297,20 +297,20 @@ namespace ProtoCodeGenerator.CodeGenerator {
                         // ctype, packed and deprecated, which are handled above.
                         if(opt.Number > 10) {
                             if(opt.Value is bool) {
-                                optins += String.Format("{0} = {1}, ", opt.Name, opt.Value.ToString().ToLower());
+                                options += String.Format("{0} = {1}, ", opt.Name, opt.Value.ToString().ToLower());
                             } else if(opt.Value is string) {
-                                optins += String.Format("{0} = \"{1}\", ", opt.Name, opt.Value);
+                                options += String.Format("{0} = \"{1}\", ", opt.Name, opt.Value);
                             } else if(opt.Value is int) {
                                 var intVal = (int)opt.Value;
                                 // Integer values 0 and 1 are written as false and true, so a
                                 // genuine numeric 0 or 1 option also comes out as a boolean.
                                 if(intVal == 1 || intVal == 0) {
-                                    optins += String.Format("{0} = {1}, ", opt.Name, (intVal == 1).ToString().ToLower());
+                                    options += String.Format("{0} = {1}, ", opt.Name, (intVal == 1).ToString().ToLower());
                                 } else {
-                                    optins += String.Format("{0} = {1}, ", opt.Name, intVal);
+                                    options += String.Format("{0} = {1}, ", opt.Name, intVal);
                                 }
                             } else {
-                                optins += String.Format("{0} = {1}, ", opt.Name, opt.Value);
+                                options += String.Format("{0} = {1}, ", opt.Name, opt.Value);
                             }
 
                         }
@@ -329,8 +329,8 @@ namespace ProtoCodeGenerator.CodeGenerator {
 
             // Each option adds a trailing ", "; trimming the whitespace and then the comma leaves
             // a clean bracket list.
-            if(optins.Length > 0) {
-                sb.Append(new String(' ', (level * 4))).AppendLine(string.Format("{0} {1} {2} = {3} [{4}];", label.ToString().ToLower(), fd.ValueTypeName, field.Name, field.Number, optins.TrimEnd().TrimEnd(',')));
+            if(options.Length > 0) {
+                sb.Append(new String(' ', (level * 4))).AppendLine(string.Format("{0} {1} {2} = {3} [{4}];", label.ToString().ToLower(), fd.ValueTypeName, field.Name, field.Number, options.TrimEnd().TrimEnd(',')));
             } else {
                 sb.Append(new String(' ', (level * 4))).AppendLine(string.Format("{0} {1} {2} = {3};", label.ToString().ToLower(), fd.ValueTypeName, field.Name, field.Number));
             }

@@ -516,7 +516,7 @@ namespace ProtoCodeGenerator.Deserializer
         /// <summary>
         /// Parses one EnumDescriptorProto: its name and its values in order.
         /// </summary>
-        bool ParseEnum(Byte[] data, ProtoEnum message)
+        bool ParseEnum(Byte[] data, ProtoEnum @enum)
         {
             using (var stream = new MemoryStream(data))
             {
@@ -538,7 +538,7 @@ namespace ProtoCodeGenerator.Deserializer
                                         throw new InvalidDataException();
 
                                     string name = Encoding.Default.GetString(arr);
-                                    message.Name = name;
+                                    @enum.Name = name;
 
                                     break;
                                 }
@@ -550,11 +550,11 @@ namespace ProtoCodeGenerator.Deserializer
                                     if (stream.Read(arr, 0, len) != len)
                                         throw new InvalidDataException();
 
-                                    if (message.Fields == null)
-                                       message.Fields = new List<ProtoEnumField>();
+                                    if (@enum.Fields == null)
+                                       @enum.Fields = new List<ProtoEnumField>();
                                     // Enum values get no File link, unlike message fields.
-                                    message.Fields.Add(new ProtoEnumField() { Parent = message });
-                                    ParseEnumField(arr, message.Fields[message.Fields.Count - 1]);
+                                    @enum.Fields.Add(new ProtoEnumField() { Parent = @enum });
+                                    ParseEnumField(arr, @enum.Fields[@enum.Fields.Count - 1]);
 
 
                                     break;
@@ -638,8 +638,7 @@ namespace ProtoCodeGenerator.Deserializer
                             // Label
                             case 0x20:
                                 {
-                                    Int32 len = ReadVarInt32(stream);
-                                    field.Label = (LabelKinds) len;
+                                    field.Label = (LabelKinds) ReadVarInt32(stream);
                                     break;
                                 }
 
@@ -687,24 +686,24 @@ namespace ProtoCodeGenerator.Deserializer
                                     {
                                         field.Options = new ProtoFieldOptions() {Parent = field};
 
-                                        using (var imageStream = new MemoryStream(arr))
+                                        using (var optionsStream = new MemoryStream(arr))
                                         {
                                             try
                                             {
                                                 
 
-                                                int cb = ReadVarInt32(imageStream);
+                                                int code = ReadVarInt32(optionsStream);
                                                 
-                                                while (cb != -1)
+                                                while (code != -1)
                                                 {
                                                     int value;
-                                                    switch (cb)
+                                                    switch (code)
                                                     {
                                                         case 0x10:
-                                                            value = ReadVarInt32(imageStream);
+                                                            value = ReadVarInt32(optionsStream);
                                                             if (value == 0 || value == 1)
                                                             {
-                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = cb, Value = value });
+                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = code, Value = value });
                                                             }
                                                             else
                                                             {
@@ -716,10 +715,10 @@ namespace ProtoCodeGenerator.Deserializer
                                                         // tag is compared as the value already decoded from
                                                         // its varint.
                                                         case 400000: // persist_for_new_game 
-                                                            value = ReadVarInt32(imageStream);
+                                                            value = ReadVarInt32(optionsStream);
                                                             if (value == 0 || value == 1)
                                                             {
-                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = cb, Value = value, Name = "persist_for_new_game" });
+                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = code, Value = value, Name = "persist_for_new_game" });
                                                             }
                                                             else
                                                             {
@@ -727,10 +726,10 @@ namespace ProtoCodeGenerator.Deserializer
                                                             }
                                                             break;
                                                         case 400008: // persist_for_cloned_sim
-                                                            value = ReadVarInt32(imageStream);
+                                                            value = ReadVarInt32(optionsStream);
                                                             if (value == 0 || value == 1)
                                                             {
-                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = cb, Value = value, Name = "persist_for_cloned_sim" });
+                                                                field.Options.Options.Add(new ProtoFieldOptions.Option() { Parent = field.Options, Code = code, Value = value, Name = "persist_for_cloned_sim" });
                                                             }
                                                             else
                                                             {
@@ -738,11 +737,11 @@ namespace ProtoCodeGenerator.Deserializer
                                                             }
                                                             break;
                                                         default:
-                                                            throw new Exception("Warning: 0x" + cb.ToString("x2") + " is not handled!");
+                                                            throw new Exception("Warning: 0x" + code.ToString("x2") + " is not handled!");
 
                                                     }
 
-                                                    cb = ReadVarInt32(imageStream);
+                                                    code = ReadVarInt32(optionsStream);
                                                 }
                                                 
                                             }
@@ -869,7 +868,7 @@ namespace ProtoCodeGenerator.Deserializer
             int pos = start;
             int b;
 
-            int msg = 0;
+            int result = 0;
 
             for (int i = 0; i < 5 * 7; i += 7)
             {
@@ -920,12 +919,12 @@ namespace ProtoCodeGenerator.Deserializer
 
 
                 // The fifth group shifts by 28, so bits above 31 are lost.
-                msg |= (b & Mask7Bits) << i;
+                result |= (b & Mask7Bits) << i;
 
                 if ((b & HighFirst) == 0)
                 {
                     char_count = pos - start;
-                    return msg;
+                    return result;
                 }
             }
 
@@ -933,7 +932,7 @@ namespace ProtoCodeGenerator.Deserializer
             // returned.
             char_count = pos - start;
 
-            return msg;
+            return result;
         }
 
         static void WriteVarInt64(Stream s, long value)
@@ -994,22 +993,22 @@ namespace ProtoCodeGenerator.Deserializer
 
             int b;
 
-            int msg = 0;
+            int result = 0;
 
             for (int i = 0; i < 3 * 7; i += 7)
             {
                 b = s.ReadByte();
                 if (b == -1)
                     return -1;
-                msg |= (b & Mask7Bits) << i;
+                result |= (b & Mask7Bits) << i;
 
                 if ((b & HighFirst) == 0)
                 {
-                    return (short)msg;
+                    return (short)result;
                 }
             }
 
-            return (short)msg;
+            return (short)result;
 
         }
 
@@ -1025,7 +1024,7 @@ namespace ProtoCodeGenerator.Deserializer
 
             int b;
 
-            int msg = 0;
+            int result = 0;
 
             for (int i = 0; i < 10 * 7; i += 7)
             {
@@ -1033,15 +1032,15 @@ namespace ProtoCodeGenerator.Deserializer
                 if (b == -1)
                     return -1;
                 if (i < 5 * 7)
-                    msg |= (b & Mask7Bits) << i;
+                    result |= (b & Mask7Bits) << i;
 
                 if ((b & HighFirst) == 0)
                 {
-                    return msg;
+                    return result;
                 }
             }
 
-            return msg;
+            return result;
         }
 
         /// <summary>
@@ -1054,7 +1053,7 @@ namespace ProtoCodeGenerator.Deserializer
 
             int i = 0;
             long b;
-            long msg = 0;
+            long result = 0;
 
             for (; i < 9*7; i += 7)
             {
@@ -1062,15 +1061,15 @@ namespace ProtoCodeGenerator.Deserializer
                 if (b == -1)
                     return -1;
 
-                msg |= (b & Mask7Bits) << i;
+                result |= (b & Mask7Bits) << i;
 
                 if ((b & HighFirst) == 0)
                 {
-                    return msg;
+                    return result;
                 }
             }
 
-            return msg;
+            return result;
         }
 
 
