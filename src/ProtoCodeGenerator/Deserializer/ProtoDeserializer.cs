@@ -113,9 +113,6 @@ namespace ProtoCodeGenerator.Deserializer
                 else
                     stream.WriteByte((Byte) text[position]);
             }
-            // ToArray copies the whole buffer whatever the position, so resetting it has no effect
-            // on the result.
-            stream.Position = 0;
             return stream.ToArray();
         }
 
@@ -192,7 +189,6 @@ namespace ProtoCodeGenerator.Deserializer
                                     Byte[] arr = new Byte[len];
                                     if (stream.Read(arr, 0, len) != len)
                                     {
-                                        var datastring = Encoding.Default.GetString(arr);
                                         throw new InvalidDataException("Warning: Message Length Mismatch!");
                                     }
                                     if (result.Messages == null)
@@ -208,10 +204,7 @@ namespace ProtoCodeGenerator.Deserializer
                                 {
                                     Int32 len = ReadVarInt32(stream);
                                     Byte[] arr = new Byte[len];
-                                    if (stream.Read(arr, 0, len) != len)
-                                    {
-                                        var datastring = Encoding.Default.GetString(arr);
-                                    }
+                                    stream.Read(arr, 0, len);
                                     if (result.Enums == null)
                                         result.Enums = new List<ProtoEnum>();
                                     result.Enums.Add(new ProtoEnum(){File = result});
@@ -224,10 +217,7 @@ namespace ProtoCodeGenerator.Deserializer
                                 {
                                     Int32 len = ReadVarInt32(stream);
                                     Byte[] arr = new Byte[len];
-                                    if (stream.Read(arr, 0, len) != len)
-                                    {
-                                        var datastring = Encoding.Default.GetString(arr);
-                                    }
+                                    stream.Read(arr, 0, len);
                                     if (result.Extensions == null)
                                         result.Extensions = new List<ProtoField>();
                                     result.Extensions.Add(new ProtoField(){File = result});
@@ -328,34 +318,6 @@ namespace ProtoCodeGenerator.Deserializer
             }
 
 
-            // Sorts option numbers into three groups as bit flags. The result is never read, and
-            // the method still returns true.
-            int status = 0;
-            foreach (ProtoFileOptions.Option option in fileoptions.Options)
-            {
-                switch (option.Number)
-                {
-                    case 1:
-                    case 8:
-                    case 11:
-                        status |= 0x01;
-                        break;
-                    case 9:
-                    case 10:
-                    case 16:
-                    case 17:
-                    case 18:
-                    case 20:
-                    case 999:
-                        status |= 0x02;
-                        break;
-                    default:
-                        status |= 0x04;
-                        break;
-
-                }
-            }
-
             return true;
         }
 
@@ -439,10 +401,7 @@ namespace ProtoCodeGenerator.Deserializer
                                 {
                                     Int32 len = ReadVarInt32(stream);
                                     Byte[] arr = new Byte[len];
-                                    if (stream.Read(arr, 0, len) != len)
-                                    {
-                                        var datastring = Encoding.Default.GetString(arr);
-                                    }
+                                    stream.Read(arr, 0, len);
 
                                     using (var substream = new MemoryStream(arr))
                                     {
@@ -456,11 +415,6 @@ namespace ProtoCodeGenerator.Deserializer
                                         if (ReadVarInt32(substream) != 0x10)
                                             throw new InvalidDataException();
                                         message.ExtensionsRange.End = ReadVarInt32(substream);
-
-                                        long pos = stream.Position;
-                                        long length = stream.Length;
-                                        
-                                        
                                     }
 
                                     break;
@@ -471,10 +425,7 @@ namespace ProtoCodeGenerator.Deserializer
                                     Int32 len = ReadVarInt32(stream);
                                     Byte[] arr = new Byte[len];
 
-                                    if (stream.Read(arr, 0, len) != len)
-                                    {
-                                        var datastring = Encoding.Default.GetString(arr);
-                                    }
+                                    stream.Read(arr, 0, len);
 
                                     if (message.Extensions == null)
                                         message.Extensions = new List<ProtoField>();
@@ -751,35 +702,6 @@ namespace ProtoCodeGenerator.Deserializer
 
                                            
                                         }
-
-
-                                        // Flags a field as having an option number outside the
-                                        // known groups. That only ends the switch case early and
-                                        // has no other effect.
-                                        int status = 0;
-                                        foreach (ProtoFieldOptions.Option option in field.Options.Options)
-                                        {
-                                            switch (option.Number)
-                                            {
-                                                case 0x02:
-                                                case 0x03:
-                                                    status |= 0x01;
-                                                    break;
-                                                case 0x01:
-                                                case 0x05:
-                                                case 0x09:
-                                                case 0x0a:
-                                                case 0x3e7:
-                                                    status |= 0x02;
-                                                    break;
-                                                default:
-                                                    status |= 0x04;
-                                                    break;
-
-                                            }
-                                        }
-                                        if ((status & 0x04) == 0x04)
-                                            break;
                                     }
                                     break;
                                 }
