@@ -8,9 +8,7 @@ namespace ProtoCodeGenerator.ProtoData
     public class ProtoFieldOptions
     {
         /// <summary>
-        /// Numbers are the option field tags, listed out of numeric order; GetName and the
-        /// SetOption switch repeat these same literals, so a change here has to be made in all
-        /// three places.
+        /// Numbers are the option field tags, listed out of numeric order.
         /// </summary>
         private enum FieldNumbers
         {
@@ -48,9 +46,7 @@ namespace ProtoCodeGenerator.ProtoData
                     {
                         // An unknown number shows as its stored name or, when none is set, as the
                         // number itself in parentheses, for example "(50000)".
-                        string fieldNum = this._name;
-                        string str2 = fieldNum ?? this.Number.ToString();
-                        result = "(" + str2 + ")";
+                        result = "(" + (this._name ?? this.Number.ToString()) + ")";
                     }
                     return result;
                 }
@@ -81,21 +77,21 @@ namespace ProtoCodeGenerator.ProtoData
 
             private static string GetName(int number)
             {
-                switch (number)
+                switch ((FieldNumbers)number)
                 {
-                    case 999:
+                    case FieldNumbers.UNINTERPRETED_OPTION:
                         return "uninterpreted_option";
-                    case 1:
+                    case FieldNumbers.CTYPE:
                         return "ctype";
-                    case 2:
+                    case FieldNumbers.PACKED:
                         return "packed";
-                    case 3:
+                    case FieldNumbers.DEPRECATED:
                         return "deprecated";
-                    case 9:
+                    case FieldNumbers.EXPERIMENTAL_MAP_KEY:
                         return "experimental_map_key";
-                    case 5:
+                    case FieldNumbers.LAZY:
                         return "lazy";
-                    case 10:
+                    case FieldNumbers.WEAK:
                         return "weak";
                     default:
                         return null;
@@ -341,19 +337,19 @@ namespace ProtoCodeGenerator.ProtoData
                     }
                     // Values are normalised by tag: ctype becomes an int and flags become 1 or 0.
                     // Tags not listed leave Value null on a freshly added option.
-                    switch (fieldnum)
+                    switch ((FieldNumbers)fieldnum)
                     {
-                        case 999:
-                        case 9:
+                        case FieldNumbers.UNINTERPRETED_OPTION:
+                        case FieldNumbers.EXPERIMENTAL_MAP_KEY:
                             option.Value = value;
                             break;
-                        case 1:
+                        case FieldNumbers.CTYPE:
                             option.Value = (int)value;
                             break;
-                        case 2:
-                        case 3:
-                        case 5:
-                        case 10:
+                        case FieldNumbers.PACKED:
+                        case FieldNumbers.DEPRECATED:
+                        case FieldNumbers.LAZY:
+                        case FieldNumbers.WEAK:
                             option.Value = ((bool)value) ? 1 : 0;
                             break;
                     }
