@@ -43,9 +43,9 @@ namespace PB2Decompiler.Tasks
 
                     // An existing file is deleted when overwrite is true, and otherwise left as it
                     // is.
-                    if (File.Exists(Path.Combine(output)) && overwrite)
+                    if (File.Exists(output) && overwrite)
                     {
-                        File.Delete(Path.Combine(output));
+                        File.Delete(output);
                     }
                     if (!File.Exists(output))
                         File.WriteAllText(output, Proto2CodeGenerator.ConvertToCode(protofile));

@@ -14,7 +14,7 @@ namespace ProtoCodeGenerator.CodeGenerator {
         /// Builds the full schema text: a header comment block, then the file body.
         /// </summary>
         public override string ToString(ProtoFile protofile) {
-            var sb = new System.Text.StringBuilder(2048);
+            var sb = new StringBuilder(2048);
             sb.AppendLine("// THIS FILE WAS RESTORED USING PYTHON SOURCE CODE AND MAY CONTAIN ERRORS.");
             sb.AppendLine("// source: ");
             sb.AppendLine();

@@ -25,7 +25,7 @@ namespace ProtoCodeGenerator.ProtoData
                     if (this.Parent != null)
                         return this.Parent.FullName + "." + this.Name;
                     else
-                        return (this.File.Package != null ? this.File.Package.Name : null) + "." + this.Name;
+                        return this.File.Package.Name + "." + this.Name;
                 }
                 else if (this.Parent != null)
                     return this.Parent.FullName + "." + this.Name;

@@ -115,13 +115,13 @@ namespace ProtoCodeGenerator.ProtoData
         public string JavaPackage
         { 
             // Returns null when the option is missing or when its value is not a string.
-            get { return HasOptions && GetOption(FieldNumbers.JAVA_PACKAGE) is Option ? (GetOption(FieldNumbers.JAVA_PACKAGE) as Option).Value as string : null; }
+            get { return HasOptions && GetOption(FieldNumbers.JAVA_PACKAGE) != null ? GetOption(FieldNumbers.JAVA_PACKAGE).Value as string : null; }
             set { this.SetOption(FieldNumbers.JAVA_PACKAGE, value); }
         }
 
         public string JavaOuterClassName
         { 
-            get { return HasOptions && GetOption(FieldNumbers.JAVA_OUTER_CLASSNAME) is Option ? (GetOption(FieldNumbers.JAVA_OUTER_CLASSNAME) as Option).Value as string : null; }
+            get { return HasOptions && GetOption(FieldNumbers.JAVA_OUTER_CLASSNAME) != null ? GetOption(FieldNumbers.JAVA_OUTER_CLASSNAME).Value as string : null; }
             set { this.SetOption(FieldNumbers.JAVA_OUTER_CLASSNAME, value); }
         }
 
@@ -129,14 +129,14 @@ namespace ProtoCodeGenerator.ProtoData
         {
             // The stored value has to be a boxed int. Any other boxed type makes the unboxing cast
             // throw.
-            get { return HasOptions && GetOption(FieldNumbers.OPTIMIZE_FOR) is Option ? (OptimizeMode?)(OptimizeMode)(int)((GetOption(FieldNumbers.OPTIMIZE_FOR) as Option).Value) : null; }
+            get { return HasOptions && GetOption(FieldNumbers.OPTIMIZE_FOR) != null ? (OptimizeMode?)(OptimizeMode)(int)GetOption(FieldNumbers.OPTIMIZE_FOR).Value : null; }
             set { this.SetOption(FieldNumbers.OPTIMIZE_FOR, value); }
         }
 
         //uninterpreted_option
         public byte[] UninterpretedOption
         {
-            get { return HasOptions && GetOption(FieldNumbers.UNINTERPRETED_OPTION) is Option ? (GetOption(FieldNumbers.UNINTERPRETED_OPTION) as Option).Value as byte[] : null; }
+            get { return HasOptions && GetOption(FieldNumbers.UNINTERPRETED_OPTION) != null ? GetOption(FieldNumbers.UNINTERPRETED_OPTION).Value as byte[] : null; }
             set { this.SetOption(FieldNumbers.UNINTERPRETED_OPTION, value); }
         }
 

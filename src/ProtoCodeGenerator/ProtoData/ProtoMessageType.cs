@@ -171,7 +171,7 @@ namespace ProtoCodeGenerator.ProtoData
                         // every lookup succeeds; a missing name gives null here, and the next step
                         // then throws.
                         message = messageTypes[i].IsEnum ? (IProtoMessage)(message as ProtoMessage).Enums.FirstOrDefault(x => x.Name == messageTypes[i].Name) : (message as ProtoMessage).Messages.FirstOrDefault(x => x.Name == messageTypes[i].Name);
-                        if (messageTypes[i].IsEnum != false)
+                        if (messageTypes[i].IsEnum)
                         {
                             break;
                         }
