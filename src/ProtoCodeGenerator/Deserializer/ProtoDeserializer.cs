@@ -785,7 +785,7 @@ namespace ProtoCodeGenerator.Deserializer
         static int ReadVarInt32(string s, int start, out int char_count)
         {
             const int Mask7Bits = (1 << 7) - 1;
-            const int HighFirst = 1 << 7;
+            const int HighBit = 1 << 7;
 
             int pos = start;
             int b;
@@ -843,7 +843,7 @@ namespace ProtoCodeGenerator.Deserializer
                 // The fifth group shifts by 28, so bits above 31 are lost.
                 result |= (b & Mask7Bits) << i;
 
-                if ((b & HighFirst) == 0)
+                if ((b & HighBit) == 0)
                 {
                     char_count = pos - start;
                     return result;
@@ -875,7 +875,7 @@ namespace ProtoCodeGenerator.Deserializer
             if (value == 0)
                 return new Byte[1];
             const int Mask7Bits = (1 << 7) - 1;
-            const int HighFirst = 1 << 7;
+            const int HighBit = 1 << 7;
 
             List<Byte> bytearray = new List<Byte>(9);
 
@@ -887,8 +887,8 @@ namespace ProtoCodeGenerator.Deserializer
 
                 // Setting the high bit keeps only the low seven bits after the byte cast, so no
                 // mask is needed here.
-                if (v >= HighFirst)
-                    bytearray.Add((Byte)(v | HighFirst));
+                if (v >= HighBit)
+                    bytearray.Add((Byte)(v | HighBit));
                 else
                 {
 
@@ -911,7 +911,7 @@ namespace ProtoCodeGenerator.Deserializer
         static short ReadVarInt16(Stream s)
         {
             const int Mask7Bits = (1 << 7) - 1;
-            const int HighFirst = 1 << 7;
+            const int HighBit = 1 << 7;
 
             int b;
 
@@ -924,7 +924,7 @@ namespace ProtoCodeGenerator.Deserializer
                     return -1;
                 result |= (b & Mask7Bits) << i;
 
-                if ((b & HighFirst) == 0)
+                if ((b & HighBit) == 0)
                 {
                     return (short)result;
                 }
@@ -942,7 +942,7 @@ namespace ProtoCodeGenerator.Deserializer
         static int ReadVarInt32(Stream s)
         {
             const int Mask7Bits = (1 << 7) - 1;
-            const int HighFirst = 1 << 7;
+            const int HighBit = 1 << 7;
 
             int b;
 
@@ -956,7 +956,7 @@ namespace ProtoCodeGenerator.Deserializer
                 if (i < 5 * 7)
                     result |= (b & Mask7Bits) << i;
 
-                if ((b & HighFirst) == 0)
+                if ((b & HighBit) == 0)
                 {
                     return result;
                 }
@@ -971,7 +971,7 @@ namespace ProtoCodeGenerator.Deserializer
         static long ReadVarInt64(Stream s)
         {
             const int Mask7Bits = (1 << 7) - 1;
-            const int HighFirst = 1 << 7;
+            const int HighBit = 1 << 7;
 
             int i = 0;
             long b;
@@ -985,7 +985,7 @@ namespace ProtoCodeGenerator.Deserializer
 
                 result |= (b & Mask7Bits) << i;
 
-                if ((b & HighFirst) == 0)
+                if ((b & HighBit) == 0)
                 {
                     return result;
                 }
