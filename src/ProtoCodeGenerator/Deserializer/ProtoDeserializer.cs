@@ -242,12 +242,8 @@ namespace ProtoCodeGenerator.Deserializer
                             // not hold; they are skipped so that the fields after them are read.
                             case 0x32:
                             case 0x62:
-                                {
-                                    Int32 len = ReadVarInt32(stream);
-                                    if (stream.Read(new Byte[len], 0, len) != len)
-                                        throw new InvalidDataException();
+                                    SkipLengthDelimited(stream);
                                     break;
-                                }
                             default:
                                 throw new Exception("Warning: 0x" + attr.ToString("x2") + " is not handled!");
                         }
@@ -440,12 +436,8 @@ namespace ProtoCodeGenerator.Deserializer
                             case 0x42:
                             case 0x4a:
                             case 0x52:
-                                {
-                                    Int32 len = ReadVarInt32(stream);
-                                    if (stream.Read(new Byte[len], 0, len) != len)
-                                        throw new InvalidDataException();
+                                    SkipLengthDelimited(stream);
                                     break;
-                                }
                             default:
                                 throw new Exception("Warning: 0x" + attr.ToString("x2") + " is not handled!");
                         }
@@ -515,12 +507,8 @@ namespace ProtoCodeGenerator.Deserializer
                             case 0x1a:
                             case 0x22:
                             case 0x2a:
-                                {
-                                    Int32 len = ReadVarInt32(stream);
-                                    if (stream.Read(new Byte[len], 0, len) != len)
-                                        throw new InvalidDataException();
+                                    SkipLengthDelimited(stream);
                                     break;
-                                }
                             default:
                                 throw new Exception("Warning: 0x" + attr.ToString("x2") + " is not handled!");
                         }
@@ -932,6 +920,16 @@ namespace ProtoCodeGenerator.Deserializer
 
             return (short)result;
 
+        }
+
+        /// <summary>
+        /// Reads past a length-delimited field that the model does not hold.
+        /// </summary>
+        static void SkipLengthDelimited(Stream s)
+        {
+            Int32 len = ReadVarInt32(s);
+            if (s.Read(new Byte[len], 0, len) != len)
+                throw new InvalidDataException();
         }
 
         /// <summary>
