@@ -41,14 +41,7 @@ namespace PB2Decompiler.Tasks
                         output = Path.Combine(output, protofile.Name);
                     }
 
-                    // An existing file is deleted when overwrite is true, and otherwise left as it
-                    // is.
-                    if (File.Exists(output) && overwrite)
-                    {
-                        File.Delete(output);
-                    }
-                    if (!File.Exists(output))
-                        File.WriteAllText(output, Proto2CodeGenerator.ConvertToCode(protofile));
+                    WriteProto(output, protofile, overwrite);
                 }
             }
             catch (Exception e)
@@ -111,12 +104,7 @@ namespace PB2Decompiler.Tasks
                                 protofile = protofile_pair.Value;
                             }
 
-                            if (File.Exists(Path.Combine(output, protofile.Name)) && overwrite)
-                            {
-                                File.Delete(Path.Combine(output, protofile.Name));
-                            }
-                            if (!File.Exists(Path.Combine(output, protofile.Name)))
-                                File.WriteAllText(Path.Combine(output, protofile.Name), Proto2CodeGenerator.ConvertToCode(protofile));
+                            WriteProto(Path.Combine(output, protofile.Name), protofile, overwrite);
                         }
                         catch (Exception e)
                         {
@@ -129,6 +117,19 @@ namespace PB2Decompiler.Tasks
                     Console.WriteLine(e.Message);
                 }
             }
+        }
+
+        /// <summary>
+        /// An existing file is deleted when overwrite is true, and otherwise left as it is.
+        /// </summary>
+        static void WriteProto(string output, ProtoFile protofile, bool overwrite)
+        {
+            if (File.Exists(output) && overwrite)
+            {
+                File.Delete(output);
+            }
+            if (!File.Exists(output))
+                File.WriteAllText(output, Proto2CodeGenerator.ConvertToCode(protofile));
         }
 
         /// <summary>
